@@ -23,6 +23,8 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
         /// </summary>
         public HmiBasicMessageTransformer()
         {
+            this.AddTranslationInfo("DefaultText", new TranslationInfo("DefaultText", TranslationTypes.FilterSortTranslation, null, new SortTranslationHandler(this.HandleSortLanguageTranslation)));
+            this.AddTranslationInfo("InfoText", new TranslationInfo("InfoText", TranslationTypes.FilterSortTranslation, null, new SortTranslationHandler(this.HandleSortLanguageTranslation)));
         }
         #endregion
 

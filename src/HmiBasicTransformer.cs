@@ -363,7 +363,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
                 }
                 if (!skip) {
                     this.dbDescriptions.Add(descr);
-                    if (!dbMetaTypes.Contains(descr.MetaType)) {
+                    if (!dbMetaTypes.Contains(metaType)) {
                         dbMetaTypes.Add(metaType);
                     }
                 }

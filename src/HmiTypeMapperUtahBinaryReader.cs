@@ -52,7 +52,8 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
             // saved hash codes are version independent and can only be resolved through the
             // project type info, so a missing mapper fails here rather than at the first handle
             // read.
-            if (ReadBoolean() && (projectTypeInfo == null))
+            var mapped = ReadBoolean();
+            if (mapped && (projectTypeInfo == null))
             {
                 throw new UtahSerializationException(
                     "The serialized data indicates that the 'IHmiTypeInfoBase' interface must be" +
@@ -61,7 +62,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 
             // Stays null when the data does not need remapping; ReadHandle then resolves hash
             // codes through the reader's own type index instead.
-            this.projectTypeInfo = projectTypeInfo;
+            this.projectTypeInfo = mapped ? projectTypeInfo : null;
         }
 
         /// <summary>
