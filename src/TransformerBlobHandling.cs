@@ -132,7 +132,10 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                             {
                                 new DoNotSaveInBlobAttribute(),
                             };
-                            props = TypeDescriptor.GetProperties(component, myAttrs);
+                            // A Type component stands for its instances' properties, not for those of Type.
+                            props = component is Type componentType
+                                ? TypeDescriptor.GetProperties(componentType, myAttrs)
+                                : TypeDescriptor.GetProperties(component, myAttrs);
                             if (component is Type ct)
                             {
                                 typePropInfo[ct] = props;
