@@ -151,9 +151,7 @@ namespace Database.Transformer.Tests
             TestHost host = new TestHost();
             PersistObject saved = TestHost.NewObject("Screen");
             HmiBasic meta = host.Save(saved);
-            HmiObjectReferences references = new HmiObjectReferences(new ArrayList());
-            references.Add(TestHost.Reference(typeof(TextObject)));
-            references.Add(TestHost.Reference(typeof(PersistObject)));
+            HmiObjectReferences references = TwoReferences();
             host.Transformer.WriteReferences(meta, references, true);
 
             PersistObject loaded = new PersistObject(typeof(PersistObject));
@@ -268,11 +266,16 @@ namespace Database.Transformer.Tests
 
         private static HmiObjectReferences WriteBackReferences(TestHost host, PersistObject source)
         {
-            HmiBasic meta = host.Save(source);
+            HmiObjectReferences references = TwoReferences();
+            host.Transformer.WriteReferences(host.Save(source), references, false);
+            return references;
+        }
+
+        private static HmiObjectReferences TwoReferences()
+        {
             HmiObjectReferences references = new HmiObjectReferences(new ArrayList());
             references.Add(TestHost.Reference(typeof(TextObject)));
             references.Add(TestHost.Reference(typeof(PersistObject)));
-            host.Transformer.WriteReferences(meta, references, false);
             return references;
         }
 

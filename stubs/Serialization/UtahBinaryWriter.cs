@@ -54,26 +54,25 @@ namespace Siemens.Welrator.Hmi.Utah.Common.Utils.Serialization
         public void Write(object value)
         {
             BinaryType typeCode = value == null ? BinaryType.Null : this.GetSupportedTypeCode(value.GetType());
-            if (typeCode == BinaryType.Unknown)
-            {
-                throw new UtahSerializationException("Type '" + value.GetType().FullName + "' cannot be serialized.");
-            }
 
             // The value is written aside first, so that the type table entries it needs can go
             // before it.
             Stream output = this.OutStream;
             MemoryStream valueBytes = new MemoryStream();
             this.OutStream = valueBytes;
+            bool written;
             try
             {
-                if (typeCode != BinaryType.Null && !this.DoWriteBinary(value, typeCode))
-                {
-                    throw new UtahSerializationException("Type '" + value.GetType().FullName + "' cannot be serialized.");
-                }
+                written = typeCode == BinaryType.Null || (typeCode != BinaryType.Unknown && this.DoWriteBinary(value, typeCode));
             }
             finally
             {
                 this.OutStream = output;
+            }
+
+            if (!written)
+            {
+                throw new UtahSerializationException("Type '" + value.GetType().FullName + "' cannot be serialized.");
             }
 
             foreach (string typeName in this.newTypeNames)
