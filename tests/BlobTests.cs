@@ -28,7 +28,7 @@ namespace Database.Transformer.Tests
             Hashtable unpacked = new Hashtable();
             host.Transformer.DeScrambleBlob(unpacked, host.Transformer.ScrambleBlob(new Panel(), bag, true));
 
-            AssertSameBag(bag, unpacked);
+            TestHost.AssertSameBag(bag, unpacked);
         }
 
         [Fact]
@@ -39,7 +39,7 @@ namespace Database.Transformer.Tests
             Hashtable unpacked = new Hashtable();
             blobHandling.DeScrambleBlob(unpacked, blobHandling.ScrambleBlob(new Panel(), bag, true, null));
 
-            AssertSameBag(bag, unpacked);
+            TestHost.AssertSameBag(bag, unpacked);
         }
 
         [Fact]
@@ -51,7 +51,7 @@ namespace Database.Transformer.Tests
             {
                 Hashtable unpacked = new Hashtable();
                 blobHandling.DeScrambleBlob(unpacked, blobHandling.ScrambleBlob(component, bag, false, null));
-                Assert.Equal(new Hashtable { { "Title", "Main" }, { "Extra", 1 } }, unpacked);
+                TestHost.AssertSameBag(new Hashtable { { "Title", "Main" }, { "Extra", 1 } }, unpacked);
             }
         }
 
@@ -72,7 +72,7 @@ namespace Database.Transformer.Tests
             Hashtable unpacked = new Hashtable();
             host.Transformer.DeScrambleBlob(unpacked, new TransformerBlobHandling().ScrambleBlob(null, bag, true, null));
 
-            AssertSameBag(bag, unpacked);
+            TestHost.AssertSameBag(bag, unpacked);
         }
 
         [Fact]
@@ -109,16 +109,6 @@ namespace Database.Transformer.Tests
                 { "Owner", new HmiObjectHandle(typeof(PersistObject), Guid.NewGuid()) },
                 { "NoTarget", HmiObjectHandle.Empty },
             };
-        }
-
-        private static void AssertSameBag(Hashtable expected, Hashtable actual)
-        {
-            Assert.Equal(expected.Count, actual.Count);
-            foreach (DictionaryEntry entry in expected)
-            {
-                Assert.True(actual.ContainsKey(entry.Key));
-                Assert.Equal(entry.Value, actual[entry.Key]);
-            }
         }
     }
 }

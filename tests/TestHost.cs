@@ -7,6 +7,7 @@ using Siemens.Welrator.Hmi.Utah.Common.Base;
 using Siemens.Welrator.Hmi.Utah.Database;
 using Siemens.Welrator.Hmi.Utah.Database.Transformer;
 using Siemens.Welrator.Hmi.Utah.Text;
+using Xunit;
 
 namespace Database.Transformer.Tests
 {
@@ -76,6 +77,16 @@ namespace Database.Transformer.Tests
             PersistObject loaded = new PersistObject(typeof(PersistObject));
             this.Transformer.FillObjectFromMetaObject(loaded, meta);
             return loaded;
+        }
+
+        public static void AssertSameBag(Hashtable expected, Hashtable actual)
+        {
+            Assert.Equal(expected.Count, actual.Count);
+            foreach (DictionaryEntry entry in expected)
+            {
+                Assert.True(actual.ContainsKey(entry.Key));
+                Assert.Equal(entry.Value, actual[entry.Key]);
+            }
         }
 
         public static HmiObjectReferences.Reference Reference(Type type)

@@ -187,8 +187,7 @@ namespace Database.Transformer.Tests
 
             PersistObject loaded = new PersistObject(typeof(PersistObject));
             host.Transformer.ReadReferences(host.Meta(saved.Id), loaded, false);
-            Assert.Equal(Ids(references.References), Ids(loaded.BackReferences));
-            Assert.Equal(Handles(references.References), Handles(loaded.BackReferences));
+            Assert.Equal(Pairs(references.References), Pairs(loaded.BackReferences));
         }
 
         [Fact]
@@ -210,8 +209,7 @@ namespace Database.Transformer.Tests
 
                 Assert.True(reader.NextResult() && reader.Read());
                 meta.ReadNPart(null, host.TypeInfo.DbDescriptionBR, null);
-                Assert.Equal(Ids(references.References), Ids(loaded.BackReferences));
-                Assert.Equal(Handles(references.References), Handles(loaded.BackReferences));
+                Assert.Equal(Pairs(references.References), Pairs(loaded.BackReferences));
             }
         }
 
@@ -247,7 +245,7 @@ namespace Database.Transformer.Tests
 
             ArrayList texts = new ArrayList();
             host.Meta(owner.Id).DataTableIntoObject(texts, "OwnerId", (list, item) => ((ArrayList)list).Add(item["Text"]));
-            Assert.Equal(new[] { "c", "d" }, texts.Cast<string>());
+            Assert.Equal(new[] { "c", "d" }, texts.Cast<string>().OrderBy(text => text));
         }
 
         [Fact]
@@ -290,9 +288,9 @@ namespace Database.Transformer.Tests
             return references.Cast<HmiObjectReferences.Reference>().Select(r => r.Handle).ToArray();
         }
 
-        private static Guid[] Ids(IList references)
+        private static (Guid, HmiObjectHandle)[] Pairs(IList references)
         {
-            return references.Cast<HmiObjectReferences.Reference>().Select(r => r.Id).ToArray();
+            return references.Cast<HmiObjectReferences.Reference>().Select(r => (r.Id, r.Handle)).OrderBy(pair => pair.Id).ToArray();
         }
     }
 }

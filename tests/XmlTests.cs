@@ -69,7 +69,7 @@ namespace Database.Transformer.Tests
 
             Hashtable read = RoundTrip(bag, translations, out string xml);
 
-            Assert.Equal(bag, read);
+            TestHost.AssertSameBag(bag, read);
             Assert.Contains("<Secret Type=\"Reversed\" Value=\"cba\" />", xml);
             Assert.Contains("<Release Type=\"Version\" Text=\"1.2.3\" />", xml);
         }
@@ -103,7 +103,7 @@ namespace Database.Transformer.Tests
             Hashtable read = RoundTrip(new Hashtable { { "Missing", null }, { "Count", 2 } }, null, out string xml);
 
             Assert.DoesNotContain("Missing", xml);
-            Assert.Equal(new Hashtable { { "Count", 2 } }, read);
+            TestHost.AssertSameBag(new Hashtable { { "Count", 2 } }, read);
         }
 
         private static Hashtable RoundTrip(Hashtable bag, Hashtable translations, out string xml)
