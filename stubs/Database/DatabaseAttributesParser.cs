@@ -75,12 +75,6 @@ namespace Siemens.Welrator.Hmi.Utah.Database
             get { return this.tableAttribute; }
         }
 
-        /// <summary>Gets the table attribute with its columns.</summary>
-        internal DatabaseTableAttribute Table
-        {
-            get { return this.tableAttribute; }
-        }
-
         /// <summary>
         /// Gets the table's name, in brackets for SQL text when quoted.
         /// </summary>

@@ -24,7 +24,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database
             this.SessionColumns = new ArrayList();
             ArrayList keys = new ArrayList();
             ArrayList values = new ArrayList();
-            foreach (DatabaseColumnAttribute column in parser.Table.Columns)
+            foreach (DatabaseColumnAttribute column in ((DatabaseTableAttribute)parser.TableAttribute).Columns)
             {
                 this.Columns.Add(column);
                 (column.PrimaryKey || column.SessionId ? keys : values).Add(column);

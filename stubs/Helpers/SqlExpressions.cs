@@ -241,10 +241,11 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Helpers
         /// <inheritdoc/>
         public void ReplaceLeafExpressions(SqlLeafExpressionModifyCallback callback, ICollection identifiers)
         {
+            ArrayList replaced = new ArrayList(identifiers);
             for (int i = 0; i < this.parts.Count; i++)
             {
                 ISqlLeafExpression leaf = this.parts[i] as ISqlLeafExpression;
-                if (leaf != null && new ArrayList(identifiers).Contains(leaf.IdentifierPart))
+                if (leaf != null && replaced.Contains(leaf.IdentifierPart))
                 {
                     this.parts[i] = callback(leaf);
                 }
