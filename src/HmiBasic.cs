@@ -562,7 +562,6 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                                 break;
 							case "System.Decimal":
 							case "System.Byte":
-                            case "System.Byte[]":
 							case "System.Single":
 							case "System.Double":
 							case "System.Int16":
@@ -572,6 +571,9 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 								break;
 							case "System.String":
 								dRow[i] = string.Empty;
+								break;
+							case "System.Byte[]":
+								dRow[i] = new byte[0];
 								break;
 							case "System.Guid":
 								dRow[i] = Guid.NewGuid();

@@ -65,9 +65,8 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
             IHmiPersistObject persistObject = (IHmiPersistObject)o;
 
             basic["DefaultTextId"] = GetIdFromHmiObjectHandle(persistObject["DefaultText"]);
-            // A null info text leaves the stored InfoTextId as it is, so an info text, once set,
-            // is not cleared here.
-            if (persistObject["InfoText"] != null)
+            // A null info text clears the stored InfoTextId where the table has that column.
+            if (persistObject["InfoText"] != null || ((IPropertyTable)basic).Contains("InfoTextId"))
             {
               basic["InfoTextId"] = GetIdFromHmiObjectHandle(persistObject["InfoText"]);
             }

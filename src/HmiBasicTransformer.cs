@@ -363,8 +363,8 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
                 }
                 if (!skip) {
                     this.dbDescriptions.Add(descr);
-                    if (!dbMetaTypes.Contains(metaType)) {
-                        dbMetaTypes.Add(metaType);
+                    if (!dbMetaTypes.Contains(descr.MetaType)) {
+                        dbMetaTypes.Add(descr.MetaType);
                     }
                 }
             }

@@ -145,7 +145,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                     case "Font":
                         System.Drawing.FontStyle style = (System.Drawing.FontStyle)Enum.Parse(typeof(System.Drawing.FontStyle), reader.GetAttribute("Style"));
                         System.Drawing.GraphicsUnit unit = (System.Drawing.GraphicsUnit)Enum.Parse(typeof(System.Drawing.GraphicsUnit), reader.GetAttribute("Unit"));
-                        System.Drawing.Font fontValue = new System.Drawing.Font(reader.GetAttribute("Name"), float.Parse(reader.GetAttribute("Size")), style, unit);
+                        System.Drawing.Font fontValue = new System.Drawing.Font(reader.GetAttribute("Name"), float.Parse(reader.GetAttribute("Size"), System.Globalization.CultureInfo.InvariantCulture), style, unit);
                         hashtable[name] = fontValue;
 
                         break;
@@ -222,8 +222,9 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 
                         bw.Flush();
                         bw.BaseStream.Position = 0;
+                        // The stream stays open: a bitmap reads its stream again when it is
+                        // drawn or saved.
                         Bitmap bmp = new Bitmap(bw.BaseStream);
-                        bw.Close();
 
                         hashtable[name] = bmp;
                         break;

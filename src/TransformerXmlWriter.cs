@@ -144,7 +144,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                     case "Font":
                         System.Drawing.Font font = (System.Drawing.Font)obj;
                         writer.WriteAttributeString("Name", font.Name.ToString());
-                        writer.WriteAttributeString("Size", font.Size.ToString());
+                        writer.WriteAttributeString("Size", font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("Unit", font.Unit.ToString());
                         writer.WriteAttributeString("Style", font.Style.ToString());
                         break;

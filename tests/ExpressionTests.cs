@@ -105,6 +105,11 @@ namespace Database.Transformer.Tests
             PersistObject loaded = host.Load(host.Meta(saved.Id));
             Assert.Equal((text, info), (loaded["DefaultText"], loaded["InfoText"]));
             Assert.Equal(typeof(TextObject), ((HmiObjectHandle)loaded["DefaultText"]).HmiType);
+
+            saved.Created = false;
+            saved["InfoText"] = null;
+            host.Save(saved);
+            Assert.Equal(HmiObjectHandle.Empty, host.Load(host.Meta(saved.Id))["InfoText"]);
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace Database.Transformer.Tests
             transformer.AddType(typeof(ListOwner));
             transformer.AddType(typeof(ListOwner));
             Assert.Equal(6, transformer.DatabaseDescriptions.Count);
-            Assert.Equal(new[] { typeof(HmiBasic), typeof(MetaV31), typeof(MetaV42), typeof(MetaV37), typeof(ListOwner) }, transformer.MetaTypes.Cast<Type>());
+            Assert.Equal(new[] { typeof(HmiBasic), typeof(MetaV31), typeof(MetaV42), typeof(MetaV37), typeof(ListOwner), typeof(ListOwner.Item) }, transformer.MetaTypes.Cast<Type>());
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -33,7 +34,18 @@ namespace Database.Transformer.Tests
                 { "List", new ArrayList { 1, "two" } }, { "Font", font }, { "Bitmap", bitmap },
             };
 
-            Hashtable read = RoundTrip(bag, null, out _);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Hashtable read;
+            string xml;
+            try
+            {
+                read = RoundTrip(bag, null, out xml);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(bag.Count, read.Count);
             foreach (DictionaryEntry entry in bag)
@@ -44,6 +56,7 @@ namespace Database.Transformer.Tests
                 }
             }
 
+            Assert.Contains("Size=\"9.5\"", xml);
             Font readFont = (Font)read["Font"];
             Assert.Equal((font.Name, font.Size, font.Style), (readFont.Name, readFont.Size, readFont.Style));
             Bitmap readBitmap = (Bitmap)read["Bitmap"];
