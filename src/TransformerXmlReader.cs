@@ -42,9 +42,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
         {
             bool doRead = true;
             string xmlKey = "SI";
-            string typeKey = null;
-            string nameKey = null;
-            IBlobTranslationInfo blobTranslatioInfo = null;
+            IBlobTranslationInfo blobTranslationInfo = null;
 
             while (doRead == true && this.Read())
             {
@@ -64,14 +62,14 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                             if (this.translationInfo != null)
                             {
                                 //check first for handling of the .NET System type within the transformationInfo Hashtable and ...
-                                if (((blobTranslatioInfo = this.translationInfo[typeKey = this.GetAttribute(0)] as IBlobTranslationInfo) != null) ||
+                                if (((blobTranslationInfo = this.translationInfo[this.GetAttribute(0)] as IBlobTranslationInfo) != null) ||
                                 //check second for the Name of a DataTable that should be handled in a specific way within the transformationInfo Hashtable
-                                   ((blobTranslatioInfo = this.translationInfo[nameKey = this.Name] as IBlobTranslationInfo) != null))
+                                   ((blobTranslationInfo = this.translationInfo[this.Name] as IBlobTranslationInfo) != null))
                                 {
-                                    if (blobTranslatioInfo.ContainsDeScrambleHandler == true)
+                                    if (blobTranslationInfo.ContainsDeScrambleHandler == true)
                                     {
                                         //found Custom CLR handling. Invoke the corresponding event on the BlobTranslationInfo class
-                                        blobTranslatioInfo.DoDeScrambleBlobTranslation(
+                                        blobTranslationInfo.DoDeScrambleBlobTranslation(
                                             this, ref hashtable);
                                         //the break to the bottom of the while loop allows the correct/normal transformation run.
                                         //so continue looping through the datastore.dat file
@@ -210,7 +208,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                         MemoryStream inStream = new MemoryStream();
                         BinaryWriter bw = new BinaryWriter(inStream);
                         StringBuilder hexByteBuilder = new StringBuilder(reader.GetAttribute("Value"));
-                        for (int i = 0; i < hexByteBuilder.ToString().Length; i += 2)
+                        for (int i = 0; i < hexByteBuilder.Length; i += 2)
                         {
                             Char firstDigit = hexByteBuilder[i];
                             Char secondDigit = hexByteBuilder[i + 1];

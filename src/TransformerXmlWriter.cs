@@ -44,7 +44,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
             string key = null;
             string typeKey = null;
             object obj = null;
-            IBlobTranslationInfo blobTranslatioInfo = null;
+            IBlobTranslationInfo blobTranslationInfo = null;
 
             this.WriteStartElement(xmlKey);
 
@@ -63,14 +63,14 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                     {
                         //check first for handling of the .NET System type within the transformationInfo Hashtable and ...
                         typeKey = obj.GetType().Name;
-                        if (((blobTranslatioInfo = this.translationInfo[typeKey] as IBlobTranslationInfo) != null) ||
+                        if (((blobTranslationInfo = this.translationInfo[typeKey] as IBlobTranslationInfo) != null) ||
                         //check second for the Name of a DataTable that should be handled in a specific way within the transformationInfo Hashtable
-                        ((blobTranslatioInfo = this.translationInfo[key] as IBlobTranslationInfo) != null))
+                        ((blobTranslationInfo = this.translationInfo[key] as IBlobTranslationInfo) != null))
                         {
-                            if (blobTranslatioInfo.ContainsScrambleHandler == true)
+                            if (blobTranslationInfo.ContainsScrambleHandler == true)
                             {
                                 //found Custom CLR handling. Invoke the corresponding event on the BlobTranslationInfo class
-                                blobTranslatioInfo.DoScrambleBlobTranslation(
+                                blobTranslationInfo.DoScrambleBlobTranslation(
                                    this, enumerator);
                                 handled = true;
                             }
@@ -143,7 +143,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                         break;
                     case "Font":
                         System.Drawing.Font font = (System.Drawing.Font)obj;
-                        writer.WriteAttributeString("Name", font.Name.ToString());
+                        writer.WriteAttributeString("Name", font.Name);
                         writer.WriteAttributeString("Size", font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("Unit", font.Unit.ToString());
                         writer.WriteAttributeString("Style", font.Style.ToString());
@@ -198,9 +198,9 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                         ((System.Drawing.Bitmap)obj).Save(br.BaseStream, System.Drawing.Imaging.ImageFormat.Bmp);
                         br.BaseStream.Position = 0;
                         StringBuilder hexByteBuilder = new StringBuilder();
-                        for (int b = 0; b < (int)br.BaseStream.Length; b++)
+                        for (int b = 0; b < br.BaseStream.Length; b++)
                         {
-                            hexByteBuilder.Append(((Byte)br.ReadByte()).ToString("x2", System.Globalization.CultureInfo.InvariantCulture));
+                            hexByteBuilder.Append(br.ReadByte().ToString("x2", System.Globalization.CultureInfo.InvariantCulture));
                         }
                         br.Close();
                         writer.WriteAttributeString("Value", hexByteBuilder.ToString());
