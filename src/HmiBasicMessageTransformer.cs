@@ -87,26 +87,24 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
         )
         {
           IProjectLanguageManager projectLanguageManager = null;
-          StringBuilder alterTableAddStr = new StringBuilder(50);
+          StringBuilder sortClause = new StringBuilder(50);
 
-          projectLanguageManager = (((IContext)HmiContext).GetService(typeof(IManagerHost)) as IManagerHost)[TypeResolver.TextLanguage] as
+          projectLanguageManager = (HmiContext.GetService(typeof(IManagerHost)) as IManagerHost)[TypeResolver.TextLanguage] as
               IProjectLanguageManager;
 
           // The sort column is "<identifier>Id.Language<n> <order>", for example
           // "DefaultTextId.Language3 ASC" when the editing language number is 3.
-          alterTableAddStr.Append
+          sortClause.Append
               (
-                  ((SqlToken)oldPrimitive.Identifier).Content?.ToString() + "Id"
+                  oldPrimitive.Identifier.Content + "Id"
               );
-          alterTableAddStr.Append(".Language");
-          alterTableAddStr.Append(projectLanguageManager.EditingLanguage.LanguageNumber);
+          sortClause.Append(".Language");
+          sortClause.Append(projectLanguageManager.EditingLanguage.LanguageNumber);
           // A null sort order leaves a trailing space and no direction, so the database default
           // order applies.
-          alterTableAddStr.Append(" " + oldPrimitive.SortOrder?.ToString());
+          sortClause.Append(" " + oldPrimitive.SortOrder);
 
-          var newPrimitive = new SqlSortExpression(alterTableAddStr.ToString());
-
-          return newPrimitive;
+          return new SqlSortExpression(sortClause.ToString());
         }
     }
 }

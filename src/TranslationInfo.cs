@@ -105,7 +105,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
             SqlIdentifier column = new SqlIdentifier(translation.DatabaseColumnName);
             // The operator is cloned so that the new leaf shares no tokens with the old
             // expression.
-            SqlLeafExpressionOperator operatorPart = (SqlLeafExpressionOperator)((SqlToken)oldExpression.OperatorPart).Clone();
+            SqlLeafExpressionOperator operatorPart = (SqlLeafExpressionOperator)oldExpression.OperatorPart.Clone();
             // An identifier value, meaning a comparison against another column, stays an
             // identifier. Any other value part is treated as a SqlValue.
             if (oldExpression.ValuePart is SqlIdentifier)
