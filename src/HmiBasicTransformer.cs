@@ -194,8 +194,8 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
             // The parent type code is read only when ParentId holds a Guid, and it must then be an
             // int.
             if(val != null && val is System.Guid) {
-                int typeCodeWP = (int)basic["ObjParentTypeCode"];
-                obj.Parent = this.TypeInfo.GetHmiObjectHandle(typeCodeWP, (System.Guid)val);
+                int parentTypeCode = (int)basic["ObjParentTypeCode"];
+                obj.Parent = this.TypeInfo.GetHmiObjectHandle(parentTypeCode, (System.Guid)val);
             }
             else
                 obj.Parent = HmiObjectHandle.Empty;
@@ -255,8 +255,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
             // Parent columns are written only when the parent's type is known. A handle without a
             // type leaves them untouched.
             if (parent.HmiType != null) {
-              object typeCodeWP = this.TypeInfo.GetHashCodeForType(parent.HmiType);
-              basic["ObjParentTypeCode"] = (int)typeCodeWP;
+              basic["ObjParentTypeCode"] = this.TypeInfo.GetHashCodeForType(parent.HmiType);
 
               basic["ParentId"] = parent.Id;
 
@@ -441,7 +440,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
             SqlSortPrimitive oldPrimitive) {
             IProjectLanguageManager languageManager = null;
 
-            StringBuilder tmpFilter = new StringBuilder(50);
+            StringBuilder sortClause = new StringBuilder(50);
 
             // Needs an IManagerHost service with a text-language manager in the context, or the
             // following dereferences fail.
@@ -449,12 +448,12 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
 
             // Builds the column name plus the language suffix and the sort order, e.g. "Text" with
             // editing language 2 becomes "Text.Language2" followed by a space and the order.
-            tmpFilter.Append(oldPrimitive.Identifier.Content);
-            tmpFilter.Append(".Language");
-            tmpFilter.Append(languageManager.EditingLanguage.LanguageNumber);
-            tmpFilter.Append(" " + oldPrimitive.SortOrder);
+            sortClause.Append(oldPrimitive.Identifier.Content);
+            sortClause.Append(".Language");
+            sortClause.Append(languageManager.EditingLanguage.LanguageNumber);
+            sortClause.Append(" " + oldPrimitive.SortOrder);
 
-            return new SqlSortExpression(tmpFilter.ToString());
+            return new SqlSortExpression(sortClause.ToString());
         }
 
         protected void AddTranslationInfo(string columnName, TranslationInfo info) {
@@ -520,9 +519,9 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
             }
             else {
                 Guid objId = basicMeta.ObjId;
-                DataTable backrefDescription = basicMeta.InnerData.Tables[tableName];
-                if (backrefDescription != null) {
-                    DataRow[] satzArr = backrefDescription.Select("ObjSource = '" + objId.ToString() + "'");
+                DataTable backrefTable = basicMeta.InnerData.Tables[tableName];
+                if (backrefTable != null) {
+                    DataRow[] satzArr = backrefTable.Select("ObjSource = '" + objId.ToString() + "'");
                     backrefEntryList = new ArrayList(satzArr.GetLength(0));
                     for (int i = 0; i < satzArr.GetLength(0); i++) {
                         DataRow satz = satzArr[i];
@@ -615,10 +614,10 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
                 // match.
                 MemoryStream mem = new MemoryStream(references.References.Count * 20);
                 BinaryWriter binWriter = new BinaryWriter(mem, Encoding.Unicode);
-                foreach(Siemens.Welrator.Hmi.Utah.Common.Base.HmiObjectReferences.Reference backRef in references.References) {
-                    int backRefTypeHash = this.TypeInfo.GetHashCodeForType(backRef.Handle.HmiTypeFullName);
-                    binWriter.Write(backRefTypeHash);
-                    binWriter.Write(backRef.Handle.Id.ToByteArray());
+                foreach(Siemens.Welrator.Hmi.Utah.Common.Base.HmiObjectReferences.Reference forwardRef in references.References) {
+                    int forwardRefTypeHash = this.TypeInfo.GetHashCodeForType(forwardRef.Handle.HmiTypeFullName);
+                    binWriter.Write(forwardRefTypeHash);
+                    binWriter.Write(forwardRef.Handle.Id.ToByteArray());
                 }
                 binWriter.Flush();
                 mem.Flush();
@@ -653,13 +652,13 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
                         // A truncated last record throws: ReadInt32 needs 4 bytes, and the Guid
                         // constructor needs exactly 16.
                         while(binReader.BaseStream.Position < binReader.BaseStream.Length) {
-                            int objBackRefType = binReader.ReadInt32();
-                            Guid objBackRefId = new Guid(binReader.ReadBytes(16));
-                            HmiObjectHandle backRefHandle = this.TypeInfo.GetHmiObjectHandle(objBackRefType, objBackRefId);
+                            int forwardRefType = binReader.ReadInt32();
+                            Guid forwardRefId = new Guid(binReader.ReadBytes(16));
+                            HmiObjectHandle forwardRefHandle = this.TypeInfo.GetHmiObjectHandle(forwardRefType, forwardRefId);
                             // Read references get a fresh Guid as their own Id, so reference ids
                             // are not kept across a save and reload. Only the target handle is
                             // restored.
-                            HmiObjectReferences.Reference tmpRef = new HmiObjectReferences.Reference(System.Guid.NewGuid(), false, backRefHandle);
+                            HmiObjectReferences.Reference tmpRef = new HmiObjectReferences.Reference(System.Guid.NewGuid(), false, forwardRefHandle);
                             refs.Add(tmpRef);
                         }
                     }
@@ -702,19 +701,17 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
                                 backRef["ObjSource"] = objSourceGuid;
                                 // fly by wire, no checks
                                 backRef["ObjDest"] = delRef.Handle.Id;
-                                object objTypeCodeDestR = this.TypeInfo.GetHashCodeForType(delRef.Handle.HmiType);
-                                backRef["ObjDestTypeCode"] = (int)objTypeCodeDestR;
+                                backRef["ObjDestTypeCode"] = this.TypeInfo.GetHashCodeForType(delRef.Handle.HmiType);
                                 backRef["Deleted"] = true;
                                 table.Rows.Add(backRef);
                             }
                             else {
                                 DataRow backRef = table.NewRow();
-                                backRef["BackRefId"] = (System.Guid)delRef.Id;
+                                backRef["BackRefId"] = delRef.Id;
                                 backRef["ObjSource"] = objSourceGuid;
                                 // fly by wire, no checks
                                 backRef["ObjDest"] = delRef.Handle.Id;
-                                object objTypeCodeDestR = this.TypeInfo.GetHashCodeForType(delRef.Handle.HmiType);
-                                backRef["ObjDestTypeCode"] = (int)objTypeCodeDestR;
+                                backRef["ObjDestTypeCode"] = this.TypeInfo.GetHashCodeForType(delRef.Handle.HmiType);
                                 backRef["Deleted"] = true;
                                 table.Rows.Add(backRef);
                             }
@@ -729,8 +726,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer {
                             backRef["ObjSource"] = objSourceGuid;
                             // fly by wire, no checks
                             backRef["ObjDest"] = ins.Handle.Id;
-                            object objTypeCodeDestR = this.TypeInfo.GetHashCodeForType(ins.Handle.HmiType);
-                            backRef["ObjDestTypeCode"] = (int)objTypeCodeDestR;
+                            backRef["ObjDestTypeCode"] = this.TypeInfo.GetHashCodeForType(ins.Handle.HmiType);
                             backRef["Deleted"] = false;
                             table.Rows.Add(backRef);
                         }
