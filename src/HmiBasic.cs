@@ -78,7 +78,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
         /// The default of -1 is also written into new rows by InsertNewRow when this column belongs
         /// to the base table.
         /// </summary>
-        [DatabaseColumn(false, SessionLockId=true, DefaultValue=(Int16) (-1))]
+        [DatabaseColumn(false, SessionLockId=true, DefaultValue=(Int16)Session.Empty)]
         public Int16 TmpSessionId;
         [DatabaseColumn(false)]
         public Int16 ObjMajorVersion;
@@ -90,7 +90,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
         public bool Modified;
         [DatabaseColumn(true, SessionInfo=true)]
 		public bool Locked;
-        [DatabaseColumn(false, SessionId=true, DefaultValue=(Int16) (-1))]
+        [DatabaseColumn(false, SessionId=true, DefaultValue=(Int16)Session.Empty)]
         public Int16 SessionId;
         [DatabaseColumn(true, 10000)]
 		public byte[] ForwardRefs;
@@ -377,9 +377,8 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 						// are always both set or both DBNull.
 						if (null != handle.HmiType)
 						{
-							object code = hmiTypeInfo.GetHashCodeForType(handle.HmiType);
 							focusRow[field + "Id"] = handle.Id;
-							focusRow[field + "Type"] = (int)code;
+							focusRow[field + "Type"] = hmiTypeInfo.GetHashCodeForType(handle.HmiType);
 						}
 						else
 						{
@@ -500,8 +499,8 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 				StringBuilder queryText = new StringBuilder(1000);
 
 				bool first = false;
-                DataColumn lgColumn = null;
-				DataColumn colColumn = null;
+                DataColumn idColumn = null;
+				DataColumn sessionColumn = null;
 
                 foreach (DataColumn column in dataTable.ParentRelations[0].ChildColumns)
 				{
@@ -519,14 +518,14 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
                     if (((DatabaseDescription)dataTable.ExtendedProperties["DbDescription"]).Parser.TableAttribute.GetColumn(column.ColumnName, true).SessionId)
                     {
                         queryText.Append(this.SessionId.ToString());
-						colColumn = column;
+						sessionColumn = column;
 					}
                     else
                     {
                         queryText.Append("'");
                         queryText.Append(this.ObjId.ToString());
                         queryText.Append("'");
-                        lgColumn = column;
+                        idColumn = column;
 					}
 				}
 
@@ -582,10 +581,10 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 					}
 
 					// Set the ObjID and the other PK field
-					dRow[lgColumn.ColumnName] = this.ObjId;
+					dRow[idColumn.ColumnName] = this.ObjId;
 					// Only columns from the parent relation are set, so both a session column and
 					// an id column must be in that relation or this line fails on null.
-					dRow[colColumn.ColumnName] = this.SessionId;
+					dRow[sessionColumn.ColumnName] = this.SessionId;
 
 					// NDeleted, is the xml "undefined", but we know it is not set
 					dRow["UtahInternalNDeleted"] = 1;
@@ -610,8 +609,8 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 					this.focusRow = dRow;
 
 					// Set the ObjID and the other PK field
-					dRow[lgColumn.ColumnName] = this.ObjId;
-					dRow[colColumn.ColumnName] = this.SessionId;
+					dRow[idColumn.ColumnName] = this.ObjId;
+					dRow[sessionColumn.ColumnName] = this.SessionId;
 
 					// NDeleted, is the xml "undefined", but we know it is not set
 					dRow["UtahInternalNDeleted"] = 0;
@@ -888,7 +887,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 					// lock session id is introduced to circumvent problems with sql
 					// concerning NULL values with nullable columns in combination with
 					// unique constraints.
-					curTableAttribute = curTableAttribute.BaseTable == null ? null : curTableAttribute.BaseTable;
+					curTableAttribute = curTableAttribute.BaseTable;
                     if (curTableAttribute != null && curTableAttribute.LockSessionIdColumn != null
                        && curTableAttribute.LockSessionIdColumn.Table == curTableAttribute
                        && dataTable.Columns.Contains(curTableAttribute.LockSessionIdColumn.ColumnName))
