@@ -68,23 +68,23 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
         /// <summary>
         ///     Gets the supported type code.
         /// </summary>
-        /// <param name="obj2Write">
-        ///     The object to write.
+        /// <param name="objectType">
+        ///     The type to look up.
         /// </param>
         /// <returns>
         ///     The supported type code.
         /// </returns>
-        protected override BinaryType GetSupportedTypeCode(Type obj2Write)
+        protected override BinaryType GetSupportedTypeCode(Type objectType)
         {
             // Base types take precedence, so the HmiObjectHandle code is only reported for types
             // the base reader does not already handle.
-            var tc = base.GetSupportedTypeCode(obj2Write);
+            var tc = base.GetSupportedTypeCode(objectType);
             if (tc != BinaryType.Unknown)
             {
                 return tc;
             }
 
-            if (obj2Write == typeof(HmiObjectHandle))
+            if (objectType == typeof(HmiObjectHandle))
             {
                 return BinaryType.HmiObjectHandle;
             }
@@ -141,7 +141,7 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 
             // The Guid is read before the type is resolved, so the stream position is the same
             // whichever lookup path is taken.
-            var g = new Guid(ReadBytes(16));
+            var id = new Guid(ReadBytes(16));
 
             Type? actualType;
             string? typeName = null;
@@ -171,14 +171,14 @@ namespace Siemens.Welrator.Hmi.Utah.Database.Transformer
 
             if (actualType != null)
             {
-                return new HmiObjectHandle(actualType, g);
+                return new HmiObjectHandle(actualType, id);
             }
             else if (typeName != null)
             {
 #pragma warning disable CS0612 // Type or member is obsolete.
                 // Building from the name is the fallback for unresolved types and uses the
                 // obsolete constructor, hence the suppressed warning.
-                return new HmiObjectHandle(typeName, g);
+                return new HmiObjectHandle(typeName, id);
 #pragma warning restore CS0612 // Type or member is obsolete.
             }
 
